@@ -106,7 +106,7 @@ internal class MyLabel : Label
         decimal freq = RegReader.ListBase;
         for (int i = 0; i < rowCount; i++)
         {
-            listGrid.Rows.Add(freq, "", (decimal)freq, i + 1);
+            listGrid.Rows.Add(freq, "", RegReader.RfLevelDefault, i + 1);
             freq += RegReader.ListStep;
             listGrid.Rows[i].Tag = 0;
         }

@@ -204,10 +204,11 @@ class MainForm : Form
                 }
                 return;
             case "Log":
-                // The log file object is created lazily on first use. After that, this menu item
-                // toggles it between open and closed.
-                if (mainProgram.logFile == null)
-                    mainProgram.logFile = new LogFile(mainProgram.logFileName, false);
+                // The log file object is created lazily on first use, and again, appending, after
+                // it was closed, since a closed writer can't be reopened. This menu item toggles
+                // it between open and closed.
+                if (mainProgram.logFile == null || mainProgram.logFile.BaseStream == null)
+                    mainProgram.logFile = new LogFile(mainProgram.logFileName, mainProgram.logFile != null);
                 if (mainProgram.logFile.IsOpen)
                 {
                     mainProgram.logFile.Close();
@@ -311,6 +312,7 @@ class MainForm : Form
                 // write starts with a full query.
                 mainProgram.regReader.firstUpdate = true;
                 Text = "Dordazo 5030 Configuration Manager - " + mainProgram.sp.serialNumber;
+                if (mainProgram.sp.IsOpen) timer.Enabled = true;
                 break;
             default:
                 mainProgram.reportError("MainForm: Unknown Menu Event");

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using V5030.Properties;
 
 /// <summary>
 /// Panel holding the operating mode selector, with the device's reported mode beside it.

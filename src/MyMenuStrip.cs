@@ -24,6 +24,9 @@ class MyMenuStrip : MenuStrip {
 	
 	public MyMenuStrip()
 	{
+		// Items that don't fit the window's width (Help, with wider system fonts) wrap to a
+		// second row instead of going out of reach.
+		LayoutStyle = ToolStripLayoutStyle.Flow;
 
 		ToolStripMenuItem menu, subMenu;
 		menu = new ToolStripMenuItem("&File"); Items.Add(menu);

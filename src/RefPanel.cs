@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using V5030.Properties;
 
 /// <summary>
 /// Panel for reference source and reference frequency with their reported values.

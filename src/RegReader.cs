@@ -331,8 +331,7 @@ public class RegReader
         mainProgram.sp.WritePort("DALL");        // Send the command
         allData = mainProgram.sp.commInput();   // Read the reply
 
-        // A reply under 250 characters counts as a failed read. In that branch the suppressTimer
-        // flag is never restored, so it keeps whatever value was set above.
+        // A reply under 250 characters counts as a failed read.
         if (allData.Length < 250)
         {
             mainProgram.reportError("Registers could not be read");
@@ -367,8 +366,8 @@ public class RegReader
             // displayActuals runs only after every line has been parsed, so the panels update once
             // from a complete dump.
             mainProgram.mainForm.displayActuals();
-            mainProgram.suppressTimer = oldTimerSuppressed;      // Restore the timer
         }
+        mainProgram.suppressTimer = oldTimerSuppressed;      // Restore the timer
     }
 
     #endregion

@@ -35,9 +35,8 @@ class SynthPort
                 }
                 else
                 {
-                    usbPort = null;
                     // Falling back to disk makes later reads replay files, and IsOpen reports
-                    // false.
+                    // false; the unopened port still tells the devices found.
                     deviceType = DeviceType.disk;
                 }
                 break;
@@ -99,7 +98,7 @@ class SynthPort
     {
         get
         {
-            if (deviceType == DeviceType.usb)
+            if (usbPort != null)
                 return usbPort.serialNumArray;
             else
             {
@@ -220,7 +219,7 @@ class SynthPort
 
     public bool changeBaudRate(uint newRate)
     {
-        if (usbPort != null)
+        if (deviceType == DeviceType.usb)
             return usbPort.changeBaudRate(newRate);
         else
             return true;
@@ -228,7 +227,7 @@ class SynthPort
 
     public void restoreBaudRate()
     {
-        if (usbPort != null)
+        if (deviceType == DeviceType.usb)
             usbPort.restoreBaudRate();
     }
 

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 
-namespace mainProgram {
 	class AboutDialog : Form {
 		protected FlowLayoutPanel flow;
 		protected Button btnOk;
@@ -79,4 +78,3 @@ namespace mainProgram {
 			btnOk.DialogResult = DialogResult.OK;
 		}
 	}
-}

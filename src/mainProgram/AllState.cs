@@ -1,4 +1,3 @@
-namespace mainProgram {
     /// <summary>
     /// Public fields are what XmlSerializer writes and reads, so renaming one changes the saved
     /// file format and old files lose that value.
@@ -128,4 +127,3 @@ namespace mainProgram {
             mainProgram.suppressEvents = suppressEvents;
         }
     }
-}

@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using Bytes = System.Byte[];
 
-namespace mainProgram
-{
 	/// <summary>
 	/// Panel for the CW frequency, step, offset and spur mode controls; each change is sent to the
 	/// device by name.
@@ -301,4 +299,3 @@ namespace mainProgram
 			spurModeActual.Text = regReader.spurModeText;
 		}
 	}
-}

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace mainProgram {
 	class ConversationPanel : FlowLayoutPanel {
 		public TextBox inputBox;
 		TextBox outputBox;
@@ -64,4 +63,3 @@ namespace mainProgram {
 			mainProgram.suppressTimer = suppTimer;
 		}
 	}
-}

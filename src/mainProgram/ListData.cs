@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using Bytes = System.Byte[];
 
-namespace mainProgram
-{
 	public class ListData
 	{
 		public const int RowCount = 32;
@@ -19,4 +17,3 @@ namespace mainProgram
 			Rows = new DataRow[RowCount];
 		}
 	}
-}

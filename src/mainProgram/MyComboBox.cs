@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-namespace mainProgram {
 
 	/// <summary>
 	/// Drop-down list combo box that also records a requested index for later application to the
@@ -37,4 +36,3 @@ namespace mainProgram {
 			}
 		}
 	}
-}

@@ -2,7 +2,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
 
-namespace mainProgram {
     class Serializer
     {
         /// <summary>
@@ -37,4 +36,3 @@ namespace mainProgram {
             return 0;
         }
     }
-}

@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs the program's own Main on a UI thread of its own, in a fresh working folder, with the
+/// simulated USB units named; the test drives it through the window's menus and controls.
+/// </summary>
+sealed class App : IDisposable
+{
+    public static readonly string[] Replay = new[] { "DALL.txt", "List.txt", "Lock.txt", "STATUS.txt" }
+        .Select(f => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)).ToArray();
+
+    public readonly string Folder = Path.Combine(Path.GetTempPath(), "v5030-" + Guid.NewGuid().ToString("N"));
+    readonly Thread thread;
+
+    public App(string units, string[] args = null, string[] files = null, Action whileStarting = null)
+    {
+        Directory.CreateDirectory(Folder);
+        foreach (string file in files ?? new string[0])
+            File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
+        Directory.SetCurrentDirectory(Folder);
+        Environment.SetEnvironmentVariable("V5030_SIM_UNITS", units);
+        mainProgram.mainForm = null;
+        mainProgram.logFile = null;
+        mainProgram.suppressEvents = mainProgram.suppressDall = mainProgram.suppressTimer = false;
+        mainProgram.useConsole = true;
+        thread = new Thread(() => mainProgram.Main(args ?? new string[0]));
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.IsBackground = true;
+        thread.Start();
+        if (whileStarting != null)
+            whileStarting();
+        Wait(() => mainProgram.mainForm != null && mainProgram.mainForm.IsHandleCreated && mainProgram.mainForm.Visible);
+    }
+
+    public static void Wait(Func<bool> done)
+    {
+        for (int i = 0; i < 400 && !done(); i++)
+            Thread.Sleep(50);
+        Assert.True(done(), "timed out");
+    }
+
+    public MainForm Form { get { return mainProgram.mainForm; } }
+
+    public T Ui<T>(Func<T> f) { return (T)Form.Invoke(f); }
+
+    public void Ui(Action a) { Form.Invoke(a); }
+
+    static Form Open(string typeOrCaption)
+    {
+        return Application.OpenForms.Cast<Form>().FirstOrDefault(f => (f.GetType().Name == typeOrCaption || f.Text == typeOrCaption) && f.Visible);
+    }
+
+    /// <summary>Waits for a modal window of the type or caption named and acts on it on its own thread.</summary>
+    public static Form Modal(string typeOrCaption, Action<Form> act)
+    {
+        Form form = null;
+        Wait(() => (form = Open(typeOrCaption)) != null && form.IsHandleCreated);
+        form.Invoke(new Action(() => act(form)));
+        return form;
+    }
+
+    /// <summary>Closes the message box that is showing and returns its caption.</summary>
+    public static string CloseMessageBox()
+    {
+        return Modal("MessageBoxForm", f => f.Close()).Text;
+    }
+
+    public ToolStripMenuItem Item(string name, object tag = null)
+    {
+        return Ui(() => All(Form.menu.Items).First(i => (i.Name == name || i.Text == name) && (tag == null || tag.Equals(i.Tag))));
+    }
+
+    static System.Collections.Generic.IEnumerable<ToolStripMenuItem> All(ToolStripItemCollection items)
+    {
+        foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
+        {
+            yield return item;
+            foreach (ToolStripMenuItem sub in All(item.DropDownItems))
+                yield return sub;
+        }
+    }
+
+    /// <summary>
+    /// Clicks a menu item. Unless a modal window is expected, none may be left open.
+    /// </summary>
+    public void Click(string name, object tag = null, bool modal = false)
+    {
+        ToolStripMenuItem item = Item(name, tag);
+        bool started = false;
+        clicked = false;
+        Form.BeginInvoke(new Action(() =>
+        {
+            started = true;
+            try { Raise(item, "OnClick"); } catch (Exception e) { thrown = e; }
+            clicked = true;
+        }));
+        Wait(() => started);
+        if (!modal)
+        {
+            Finish();
+            Assert.Null(Open("MessageBoxForm"));
+        }
+    }
+
+    bool clicked;
+    Exception thrown;
+
+    /// <summary>Waits until the last click's handler has returned.</summary>
+    public void Finish()
+    {
+        Wait(() => clicked);
+        if (thrown != null)
+            throw new Exception("clicking", thrown);
+    }
+
+    /// <summary>Raises a control's event the way user input raises it.</summary>
+    public static void Raise(object target, string onEvent, EventArgs args = null)
+    {
+        args = args ?? EventArgs.Empty;
+        target.GetType().GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null)
+            .Invoke(target, new object[] { args });
+    }
+
+    /// <summary>Sends a line straight to the unit and returns its reply.</summary>
+    public string Ask(string line)
+    {
+        return Ui(() => { mainProgram.sp.WritePort(line); return mainProgram.sp.commInput(); });
+    }
+
+    public bool LockTimerEnabled
+    {
+        get { return Ui(() => ((System.Windows.Forms.Timer)typeof(MainForm).GetField("timer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form)).Enabled); }
+    }
+
+    public string LockText { get { return Ui(() => Form.lockLine.Items[1].Text); } }
+
+    public DataGridView Grid { get { return Ui(() => Form.listPanel.Controls.OfType<DataGridView>().First()); } }
+
+    public void Exit()
+    {
+        Click("Exit");
+        Assert.True(thread.Join(20000), "Main did not return");
+    }
+
+    public void Dispose()
+    {
+        try { if (thread.IsAlive) Exit(); }
+        catch (Exception) { }   // the test's own failure, if any, is the one to report
+        Directory.SetCurrentDirectory(Path.GetTempPath());
+    }
+}
