@@ -53,8 +53,9 @@ class MyMenuStrip : MenuStrip {
 		menu = new ToolStripMenuItem("&Synthesizer"); Items.Add(menu);
 
 		subMenu = new ToolStripMenuItem("&Read Registers");
-		menu.DropDownItems.Add(subMenu);
+		// Shortcuts are set before their items are added: Mono registers a shortcut only then.
 		subMenu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.R)));
+		menu.DropDownItems.Add(subMenu);
 		subMenu.Name = "ReadRegs";
 		subMenu.Click += new EventHandler(synthMenuOnClick);
 
@@ -142,22 +143,25 @@ class MyMenuStrip : MenuStrip {
 
 		// Mode, Power and Reference are hidden but keep their shortcut keys, which is how those
 		// panels are reached.
-		menu = new ToolStripMenuItem("Mode"); Items.Add(menu);
+		menu = new ToolStripMenuItem("Mode");
+		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.M)));
+		Items.Add(menu);
 		menu.Name = "Mode";
 		menu.Visible = false;
-		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.M)));
 		menu.Click += new EventHandler(PanelMenuOnClick);
 
-		menu = new ToolStripMenuItem("&Power"); Items.Add(menu);
+		menu = new ToolStripMenuItem("&Power");
+		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.P)));
+		Items.Add(menu);
 		menu.Name = "Power";
 		menu.Visible = false;
-		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.P)));
 		menu.Click += new EventHandler(PanelMenuOnClick);
 
-		menu = new ToolStripMenuItem("Refere&nce"); Items.Add(menu);
+		menu = new ToolStripMenuItem("Refere&nce");
+		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.N)));
+		Items.Add(menu);
 		menu.Name = "Reference";
 		menu.Visible = false;
-		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.N)));
 		menu.Click += new EventHandler(PanelMenuOnClick);
 
 		menu = new ToolStripMenuItem("&Help"); Items.Add(menu);

@@ -129,6 +129,17 @@ sealed class App : IDisposable
             .Invoke(target, new object[] { args });
     }
 
+    /// <summary>Presses a shortcut key in the window.</summary>
+    public void Shortcut(Keys keys)
+    {
+        Ui(() =>
+        {
+            Message msg = Message.Create(Form.Handle, 0x100, (IntPtr)keys, IntPtr.Zero);   // WM_KEYDOWN
+            typeof(Form).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Form, new object[] { msg, keys });
+        });
+    }
+
     /// <summary>Sends a line straight to the unit and returns its reply.</summary>
     public string Ask(string line)
     {

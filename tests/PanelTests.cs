@@ -40,6 +40,8 @@ public class PanelTests
         {
             SweepPanel sweep = app.Form.sweepPanel;
             Assert.False(app.Ui(() => sweep.startSweepBtn.Enabled));
+            app.Shortcut(Keys.Control | Keys.M);
+            Assert.Equal(System.Drawing.Color.Green, app.Ui(() => app.Item("Mode").BackColor));
             app.Ui(() => Commit(app.Form.modePanel.modeBox, 1));
             Assert.Equal("SWEEP", app.Ui(() => app.Form.modePanel.modeActual.Text));
             Assert.True(app.Ui(() => sweep.startSweepBtn.Enabled && sweep.triggerBtn.Enabled));
@@ -55,6 +57,9 @@ public class PanelTests
         using (App app = new App("PWR1"))
         {
             PowerPanel power = app.Form.powerPanel;
+            app.Click("Sweep");
+            app.Shortcut(Keys.Control | Keys.P);
+            Assert.True(app.Ui(() => app.Form.CW_panel.Visible && power.Parent == app.Form.CW_panel && power.RfLevelBox.Focused));
             app.Ui(() => power.RfLevelBox.Value = -5m);
             Assert.Equal("-5.00 dBm", app.Ui(() => power.RfLevelActual.Text));
             app.Ui(() => power.RfEnable.Checked = false);
@@ -72,6 +77,8 @@ public class PanelTests
         {
             RefPanel reference = app.Form.refPanel;
             app.Click("ReadRegs");
+            app.Shortcut(Keys.Control | Keys.N);
+            Assert.True(app.Ui(() => reference.refSourceBox.Focused));
             app.Ui(() => Commit(reference.refSourceBox, 1));
             Assert.Equal("1", app.Ui(() => reference.refSourceActual.Text));
             app.Ui(() => reference.refFreqBox.Value = 100m);

@@ -17,7 +17,7 @@ public class SynthMenuTests
             app.Ask("Freq 12345 M");
             app.Ask("PWR -3");
             app.Ask("List 2 30000 2.5");
-            app.Click("ReadRegs");
+            app.Shortcut(Keys.Control | Keys.R);
             Assert.Equal(12345m, app.Ui(() => app.Form.CW_panel.freqBox.Value));
             Assert.Equal("12345.000000 MHz", app.Ui(() => app.Form.CW_panel.freqActual.Text));
             Assert.Equal("-3.00 dBm", app.Ui(() => app.Form.powerPanel.RfLevelActual.Text));
