@@ -39,13 +39,16 @@ public class SynthMenuTests
                 mainProgram.suppressEvents = true;   // as Load Config sets values
                 app.Form.CW_panel.freqBox.Value = 15000m;
                 app.Form.modePanel.modeBox.SelectedIndex = 2;
+                app.Grid.Rows[6].Cells["RF Level"].Value = 4m;
+                app.Grid.Rows[6].Tag = 1;
                 mainProgram.suppressEvents = false;
             });
             TextWriter old = Console.Out;
             Console.SetOut(TextWriter.Synchronized(console));
             try { app.Click("WriteRegs"); }
             finally { Console.SetOut(old); }
-            Assert.Contains("2 Synthesizer Register(s) were updated", console.ToString());
+            Assert.Contains("3 Synthesizer Register(s) were updated", console.ToString());
+            Assert.Contains("LI 7 24600.000000 MHz 4.00", app.Ask("List"));
             Assert.Contains("F 15000.000000 MHz", app.Ask("Freq"));
             Assert.Contains("MODE LIST", app.Ask("Mode"));
         }
@@ -128,6 +131,19 @@ public class SynthMenuTests
             Assert.Equal("Not Locked", app.LockText);
             app.Ui(() => app.Form.powerPanel.powerBtn.Checked = true);
             Assert.Equal("Locked", app.LockText);
+        }
+    }
+
+    [Fact]
+    public void DeviceErrorIsShownAndNothingIsReadBack()
+    {
+        using (App app = new App("ERR1"))
+        {
+            app.Click("ReadRegs");
+            app.Form.BeginInvoke(new Action(() => mainProgram.sendCommand("Bogus 1", "Freq")));
+            App.CloseMessageBox();
+            Assert.Equal("*** Unknown command: Bogus", app.Ui(() => mainProgram.Status));
+            Assert.Equal("24000.000000 MHz", app.Ui(() => app.Form.CW_panel.freqActual.Text));
         }
     }
 
