@@ -293,9 +293,10 @@ class MainForm : Form
                 mainProgram.suppressDall = false;
                 break;
             case "Telnet":
-                // The old port is closed before a new SynthPort replaces it. The timer is turned
-                // on only if the new telnet port opened.
+                // The old port is closed and the timer stopped before a new SynthPort replaces it.
+                // The timer is turned on only if the new telnet port opened.
                 if (mainProgram.sp.IsOpen) mainProgram.sp.Close();
+                timer.Enabled = false;
                 string telnetAddr = Interaction.InputBox("eg. 192.168.1.1 or 10.0.018",
                     "Enter telnet Address", "Default", 0, 0);
                 mainProgram.sp = new SynthPort(telnetAddr, SynthPort.DeviceType.telnet);

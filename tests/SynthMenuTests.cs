@@ -103,6 +103,36 @@ public class SynthMenuTests
     }
 
     [Fact]
+    public void TelnetFromAUsbUnitConnectsWhenALockPollFallsWhileTheAddressIsAsked()
+    {
+        TcpListener listener = TelnetHost.Listen();
+        new Thread(() => TelnetHost.Serve(listener, new Simulated5030("NET2"))) { IsBackground = true }.Start();
+        try
+        {
+            using (App app = new App("USB1"))
+            {
+                app.Click("Telnet", modal: true);
+                App.Modal("Enter telnet Address", f =>
+                {
+                    // A tick falls only while the timer runs; lockQuery makes it poll at once.
+                    if (app.LockTimerEnabled)
+                        app.Form.lockQuery();
+                    f.Controls.OfType<TextBox>().First().Text = "127.0.0.1";
+                    f.AcceptButton.PerformClick();
+                });
+                app.Finish();
+                Assert.True(mainProgram.sp.IsOpen);
+                Assert.True(app.LockTimerEnabled);
+                Assert.Equal("Telnet 127.0.0.1", app.Ui(() => app.Form.statusLine.Items[0].Text));
+            }
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
+    [Fact]
     public void SelectSwitchesToTheOtherUnitAndPollsItsLock()
     {
         // Started with the selection dialog cancelled, so no unit is open and nothing polls yet.
