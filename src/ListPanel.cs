@@ -185,7 +185,8 @@ internal class MyLabel : Label
     {
         DataGridView grid = (DataGridView)obj;
 
-        if (args.ColumnIndex != grid.Columns["Select"].Index)
+        // The header cell of the Select column comes with row index -1.
+        if (args.ColumnIndex != grid.Columns["Select"].Index || args.RowIndex < 0)
             return;
 
         selectedRow = args.RowIndex;

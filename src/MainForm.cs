@@ -16,7 +16,7 @@ class MainForm : Form
     static public string[] columnTitle = { "Source", "Actual" };
     static public Color labelColor = Color.MidnightBlue;
     static public int[] colWidths9 = { 185, 130, 185 };
-    static public int[] colWidths14 = { 185, 130, 185 };
+    static public int[] colWidths14 = { 288, 202, 288 };
     public int[] columnWidths;
 
     System.Windows.Forms.Timer timer;
@@ -170,16 +170,28 @@ class MainForm : Form
                     {
                         sr = new StreamReader(openFileDialog1.FileName);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        mainProgram.reportError("Config file could not be opened: " + ex.Message);
                         return;
                     }
                     Console.WriteLine("-- Load Config --");
                     // This replaces allState with what was read, and unpack then pushes it into
-                    // the panels. If Read or unpack throws, sr is never closed.
-                    allState = Serializer.Read(sr);
-                    allState.unpack();
-                    sr.Close();
+                    // the panels. A file that can't be read or holds a value out of a control's
+                    // range is reported; sr is closed either way.
+                    try
+                    {
+                        allState = Serializer.Read(sr);
+                        allState.unpack();
+                    }
+                    catch (Exception ex)
+                    {
+                        mainProgram.reportError("Config file could not be loaded: " + ex.Message);
+                    }
+                    finally
+                    {
+                        sr.Close();
+                    }
                 }
                 return;
             case "SaveConfig":
@@ -191,16 +203,23 @@ class MainForm : Form
                     {
                         sw = new StreamWriter(saveFileDialog1.FileName);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        mainProgram.reportError("Config file could not be opened: " + ex.Message);
                         return;
                     }
                     Console.WriteLine("-- Save Config --");
                     // pack all of our panels into allState
-                    if (allState == null) allState = new AllState();
-                    allState.pack();
-                    Serializer.Write(sw, allState);
-                    sw.Close();
+                    try
+                    {
+                        if (allState == null) allState = new AllState();
+                        allState.pack();
+                        Serializer.Write(sw, allState);
+                    }
+                    finally
+                    {
+                        sw.Close();
+                    }
                 }
                 return;
             case "Log":
@@ -256,10 +275,12 @@ class MainForm : Form
             case "RCL":
                 Console.WriteLine("-- Recall from Flash --");
                 mainProgram.sendCommand("RCL");
-                // After RCL, RST or CLE the panels are reinitialized only while firstUpdate is
-                // still true. firstUpdate is not cleared here, unlike in ReadRegs.
+                // After RCL, RST or CLE the panels are reinitialized, from a fresh read of the
+                // registers, only while firstUpdate is still true. firstUpdate is not cleared here,
+                // unlike in ReadRegs.
                 if (regReader.firstUpdate)
                 {
+                    mainProgram.regReader.DallQuery();
                     initializeRegisters();
                     mainProgram.regReader.StatusQuery();
                     mainProgram.regReader.ListQuery();
@@ -270,6 +291,7 @@ class MainForm : Form
                 mainProgram.sendCommand("RST");
                 if (regReader.firstUpdate)
                 {
+                    mainProgram.regReader.DallQuery();
                     initializeRegisters();
                     mainProgram.regReader.StatusQuery();
                     mainProgram.regReader.ListQuery();
@@ -280,6 +302,7 @@ class MainForm : Form
                 mainProgram.sendCommand("CLE");
                 if (regReader.firstUpdate)
                 {
+                    mainProgram.regReader.DallQuery();
                     initializeRegisters();
                     mainProgram.regReader.StatusQuery();
                     mainProgram.regReader.ListQuery();
@@ -294,12 +317,14 @@ class MainForm : Form
                 break;
             case "Telnet":
                 // The old port is closed and the timer stopped before a new SynthPort replaces it.
-                // The timer is turned on only if the new telnet port opened.
+                // The timer is turned on only if the new telnet port opened. As after Select, the
+                // next read or write starts with a full query.
                 if (mainProgram.sp.IsOpen) mainProgram.sp.Close();
                 timer.Enabled = false;
                 string telnetAddr = Interaction.InputBox("eg. 192.168.1.1 or 10.0.018",
                     "Enter telnet Address", "Default", 0, 0);
                 mainProgram.sp = new SynthPort(telnetAddr, SynthPort.DeviceType.telnet);
+                mainProgram.regReader.firstUpdate = true;
                 if (mainProgram.sp.IsOpen)
                 {
                     mainProgram.Status = "** Click Menu: Synthesizer / Read Registers for live values";

@@ -216,6 +216,7 @@ class MyMenuStrip : MenuStrip {
 	}
 	private void HelpAbout_Click(object sender, EventArgs e)
 	{
-		new AboutDialog().ShowDialog();
+		using (AboutDialog aboutDialog = new AboutDialog())
+			aboutDialog.ShowDialog();
 	}
 }

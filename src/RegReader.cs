@@ -624,6 +624,7 @@ public class RegReader
 
             // The next line is what we want to parse
             line = sr.ReadLine();
+            if (line == null) return;
 
             parseDallLine(line);
         } 

@@ -48,7 +48,8 @@ class SynthPort
                     // An empty line prompts the device, and the reply is read and discarded before
                     // any real command.
                     WriteLine("");
-                    // For telnet this blocks until a reply ends with the prompt character.
+                    // For telnet this waits until a reply ends with the prompt character, or the
+                    // device stays quiet.
                     string junk = commInput();
                 }
                 else
@@ -181,7 +182,7 @@ class SynthPort
         {
             case "Source":
                 // Source 0 SREF 0 
-                string fname = String.Format("{0}{1}.txt", words[3], words[1]);
+                string fname = String.Format("{0}{1}.txt", words[2], words[1]);
                 return fname;
             default:
                 // Any other command replays the file named after its first word, for example

@@ -91,9 +91,8 @@ class mainProgram
         StringReader stringReader = new StringReader(commInput);
         string dallLine = stringReader.ReadLine();
         string errLine = stringReader.ReadLine();
-        // Unlike the overload below, this does not check for a null second line, so a one-line
-        // reply sets Status to null.
-        if (errLine == "")
+        // As in the overload below, a one-line reply shows its first line.
+        if (errLine == null || errLine == "")
             Status = dallLine;
         else
         Status = errLine;
@@ -126,8 +125,8 @@ class mainProgram
             status = errLine;
         Status = status;
         // Replies starting with three asterisks are device errors; they are shown in a dialog and
-        // no register refresh follows.
-        if (status.StartsWith(@"***"))
+        // no register refresh follows. A device that gave no reply at all leaves status null.
+        if (status != null && status.StartsWith(@"***"))
         {
             MessageBox.Show(status);
             return;

@@ -110,6 +110,20 @@ sealed class App : IDisposable
         }
     }
 
+    /// <summary>Chooses Synthesizer / Telnet and types the address into its box.</summary>
+    public void Telnet(string address, Action whileAsked = null)
+    {
+        Click("Telnet", modal: true);
+        Modal("Enter telnet Address", f =>
+        {
+            if (whileAsked != null)
+                whileAsked();
+            f.Controls.OfType<TextBox>().First().Text = address;
+            f.AcceptButton.PerformClick();
+        });
+        Finish();
+    }
+
     bool clicked;
     Exception thrown;
 
@@ -163,8 +177,10 @@ sealed class App : IDisposable
 
     public void Dispose()
     {
-        try { if (thread.IsAlive) Exit(); }
-        catch (Exception) { }   // the test's own failure, if any, is the one to report
+        // The test's own failure, if any, is the one to report; a window that hangs is left behind.
+        Thread exit = new Thread(() => { try { if (thread.IsAlive) Exit(); } catch (Exception) { } }) { IsBackground = true };
+        exit.Start();
+        exit.Join(30000);
         Directory.SetCurrentDirectory(Path.GetTempPath());
     }
 }

@@ -34,6 +34,32 @@ public class FileMenuTests
             Assert.Equal(7m, app.Ui(() => app.Grid.Rows[3].Cells["RF Level"].Value));
             Assert.Equal(1, app.Ui(() => (int)app.Grid.Rows[3].Tag));
             Assert.Equal(0, app.Ui(() => (int)app.Grid.Rows[2].Tag));
+
+            // A file whose mode index is out of range: Load Config says so, and changes are sent again.
+            string bad = Path.Combine(app.Folder, "bad.VR1");
+            File.WriteAllText(bad, File.ReadAllText(file).Replace("<SynthMode>0<", "<SynthMode>7<"));
+            app.Click("LoadConfig", modal: true);
+            App.Modal("Open", f =>
+            {
+                Control[] all = Descendants(f).ToArray();
+                all.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = bad;
+                all.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            });
+            App.CloseMessageBox();
+            app.Finish();
+            Assert.StartsWith("Config file could not be loaded", app.Ui(() => mainProgram.Status));
+            app.Ui(() => app.Form.CW_panel.freqBox.Value = 15000m);
+            Assert.Equal("15000.000000 MHz", app.Ui(() => app.Form.CW_panel.freqActual.Text));
+        }
+    }
+
+    static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
+    {
+        foreach (Control child in control.Controls)
+        {
+            yield return child;
+            foreach (Control grandchild in Descendants(child))
+                yield return grandchild;
         }
     }
 

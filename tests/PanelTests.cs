@@ -31,6 +31,12 @@ public class PanelTests
             app.Ui(() => Commit(cw.spurModeBox, 2));
             Assert.Equal("LS1", app.Ui(() => cw.spurModeActual.Text));
         }
+        using (App app = new App(null))
+        {
+            // Offline, the frequency query after an offset replays no Freq.txt: the reply is the prompt alone.
+            app.Ui(() => app.Form.CW_panel.offsetBox.Value = 5m);
+            Assert.Equal("File Freq.txt not found.", app.Ui(() => mainProgram.Status));
+        }
     }
 
     [Fact]

@@ -60,6 +60,9 @@ public class SynthMenuTests
         using (App app = new App("FLASH1"))
         {
             Func<string> actual = () => app.Ui(() => app.Form.CW_panel.freqActual.Text);
+            app.Click("RST");   // before any read, the panels take the unit's values
+            Assert.Equal(24000m, app.Ui(() => app.Form.CW_panel.freqBox.Value));
+            Assert.Equal("CW", app.Ui(() => app.Form.modePanel.modeBox.Text));
             app.Click("ReadRegs");
             app.Ui(() => app.Form.CW_panel.freqBox.Value = 20000m);
             app.Click("SAVE");
@@ -82,13 +85,7 @@ public class SynthMenuTests
         {
             using (App app = new App(null))
             {
-                app.Click("Telnet", modal: true);
-                App.Modal("Enter telnet Address", f =>
-                {
-                    f.Controls.OfType<TextBox>().First().Text = "127.0.0.1";
-                    f.AcceptButton.PerformClick();
-                });
-                app.Finish();
+                app.Telnet("127.0.0.1");
                 Assert.True(app.LockTimerEnabled);
                 Assert.Equal("Telnet 127.0.0.1", app.Ui(() => app.Form.statusLine.Items[0].Text));
                 app.Ui(() => mainProgram.regReader.DallQuery());
@@ -111,16 +108,12 @@ public class SynthMenuTests
         {
             using (App app = new App("USB1"))
             {
-                app.Click("Telnet", modal: true);
-                App.Modal("Enter telnet Address", f =>
+                app.Telnet("127.0.0.1", () =>
                 {
                     // A tick falls only while the timer runs; lockQuery makes it poll at once.
                     if (app.LockTimerEnabled)
                         app.Form.lockQuery();
-                    f.Controls.OfType<TextBox>().First().Text = "127.0.0.1";
-                    f.AcceptButton.PerformClick();
                 });
-                app.Finish();
                 Assert.True(mainProgram.sp.IsOpen);
                 Assert.True(app.LockTimerEnabled);
                 Assert.Equal("Telnet 127.0.0.1", app.Ui(() => app.Form.statusLine.Items[0].Text));
@@ -128,6 +121,49 @@ public class SynthMenuTests
         }
         finally
         {
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void TelnetUnitThatFallsSilentOrHangsUpLeavesTheProgramUsable()
+    {
+        TcpListener listener = TelnetHost.Listen();
+        ManualResetEvent hangUp = new ManualResetEvent(false);
+        new Thread(() =>
+        {
+            // Answers the first empty line with the prompt, then says nothing until it hangs up.
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                NetworkStream stream = client.GetStream();
+                stream.Read(new byte[64], 0, 64);
+                stream.Write(new byte[] { 13, 10, (byte)'-', (byte)'-', (byte)'>' }, 0, 5);
+                hangUp.WaitOne();
+            }
+        }) { IsBackground = true }.Start();
+        try
+        {
+            using (App app = new App(null))
+            {
+                app.Telnet("127.0.0.1");
+                Assert.True(app.LockTimerEnabled);
+                bool polled = false;
+                app.Form.BeginInvoke(new Action(() => { app.Form.lockQuery(); polled = true; }));
+                App.Wait(() => polled);
+                Assert.False(app.LockTimerEnabled);
+                app.Ui(() => app.Form.CW_panel.freqBox.Value = 25000m);
+                hangUp.Set();
+                app.Ui(() => app.Form.CW_panel.freqBox.Value = 26000m);
+                Assert.False(mainProgram.sp.IsOpen);
+                app.Click("ReadRegs", modal: true);
+                App.CloseMessageBox();
+                app.Finish();
+                Assert.Equal("Registers could not be read", app.Ui(() => mainProgram.Status));
+            }
+        }
+        finally
+        {
+            hangUp.Set();
             listener.Stop();
         }
     }

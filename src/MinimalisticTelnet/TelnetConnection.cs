@@ -24,6 +24,11 @@ namespace MinimalisticTelnet
         /// Pause between polls while waiting for a reply.
         /// </summary>
         int TimeOutMs = 200;
+        /// <summary>
+        /// Polls in a row that bring no data before Read gives up on the prompt: 2 s, about as
+        /// long as a USB read waits for a quiet unit.
+        /// </summary>
+        int QuietPollLimit = 10;
 
         public TelnetConnection(string Hostname, int Port)
         {
@@ -47,22 +52,36 @@ namespace MinimalisticTelnet
         {
             if (!tcpSocket.Connected)
                 return;
-            byte[] buf = Encoding.ASCII.GetBytes(cmd.Replace("\0xFF", "\0xFF\0xFF"));
-            tcpSocket.GetStream().Write(buf, 0, buf.Length);
+            // A data byte 255 is doubled so it isn't taken for IAC; chars go out as single bytes,
+            // as ParseTelnet reads them.
+            byte[] buf = Encoding.GetEncoding(28591).GetBytes(cmd.Replace("\xFF", "\xFF\xFF"));
+            try
+            {
+                tcpSocket.GetStream().Write(buf, 0, buf.Length);
+            }
+            catch (System.IO.IOException)
+            {
+                // The device has closed the connection: nothing is sent, and Connected is false
+                // from now on, as when the check above finds it closed.
+            }
         }
 
         public string Read()
         {
+            // A closed connection gives an empty reply, as a device that has stopped sending does.
             if (!tcpSocket.Connected)
-                return null;
+                return "";
             StringBuilder sb = new StringBuilder();
-            // Polls until no bytes are waiting and the last byte read was the prompt '>', so a
-            // device that never sends '>' keeps this loop running.
+            int quietPolls = 0;
+            // Polls until no bytes are waiting and the last byte read was the prompt '>', or until
+            // a device that has stopped sending (or closed the connection) stays quiet too long.
             do
             {
+                int before = sb.Length;
                 endOfBuffer = ParseTelnet(sb);
+                quietPolls = sb.Length > before ? 0 : quietPolls + 1;
                 Thread.Sleep(TimeOutMs);
-            } while (tcpSocket.Available > 0 || endOfBuffer != '>');
+            } while (tcpSocket.Available > 0 || (endOfBuffer != '>' && quietPolls < QuietPollLimit));
             return sb.ToString();
         }
 
@@ -102,8 +121,8 @@ namespace MinimalisticTelnet
                         switch (verb)
                         {
                             case IAC:
-                                // Appends the number 255 as text, not a character.
-                                sb.Append(verb);
+                                // An escaped data byte 255.
+                                sb.Append((char)verb);
                                 break;
                             case WILL:
                             case WONT:

@@ -78,52 +78,53 @@
         /// </summary>
         public void unpack() {
             // The previous flag is saved and restored at the end so a caller that already
-            // suppressed events keeps that state; an exception partway through leaves it set to
-            // true.
+            // suppressed events keeps that state, also when a setter throws partway through.
             bool suppressEvents = mainProgram.suppressEvents;
             mainProgram.suppressEvents = true;
-            CW_Panel cwPanel = mainProgram.mainForm.CW_panel;
-            SweepPanel sweepPanel = mainProgram.mainForm.sweepPanel;
-            PowerPanel powerPanel = mainProgram.mainForm.powerPanel;
-            RefPanel refPanel = mainProgram.mainForm.refPanel;
-            ListPanel listPanel = mainProgram.mainForm.listPanel;
+            try {
+                CW_Panel cwPanel = mainProgram.mainForm.CW_panel;
+                SweepPanel sweepPanel = mainProgram.mainForm.sweepPanel;
+                PowerPanel powerPanel = mainProgram.mainForm.powerPanel;
+                RefPanel refPanel = mainProgram.mainForm.refPanel;
+                ListPanel listPanel = mainProgram.mainForm.listPanel;
 
 
-            // SelectedIndex and Value setters throw if a loaded index or number is outside the
-            // control's range.
-            mainProgram.mainForm.modePanel.modeBox.SelectedIndex = SynthMode;
-            cwPanel.nameBox.Text = synthName;
-            cwPanel.freqBox.Value = Frequency;
-            cwPanel.freqStepBox.Value = FrequencyStep;
-            cwPanel.offsetBox.Value = Offset;
-            // Spur mode 1 is never restored from a file; it is mapped to 0 before the combo box is
-            // set.
-            if (SpurMode == 1)		// Quiet mode disabled
-                SpurMode = 0;		// Normal mode forced.
-            cwPanel.spurModeBox.SelectedIndex = SpurMode;
+                // SelectedIndex and Value setters throw if a loaded index or number is outside the
+                // control's range.
+                mainProgram.mainForm.modePanel.modeBox.SelectedIndex = SynthMode;
+                cwPanel.nameBox.Text = synthName;
+                cwPanel.freqBox.Value = Frequency;
+                cwPanel.freqStepBox.Value = FrequencyStep;
+                cwPanel.offsetBox.Value = Offset;
+                // Spur mode 1 is never restored from a file; it is mapped to 0 before the combo box is
+                // set.
+                if (SpurMode == 1)		// Quiet mode disabled
+                    SpurMode = 0;		// Normal mode forced.
+                cwPanel.spurModeBox.SelectedIndex = SpurMode;
             
-            powerPanel.RfLevelBox.Value = powerLevel;
-            powerPanel.RfEnable.Value = RF_Enable;
-            powerPanel.powerBtn.Value = powerOn;
-            // The name is mirrored into the sweep and list panel labels because those labels are
-            // not fed by the name box's own events here.
-            sweepPanel.nameLabel.Text = synthName;
-            sweepPanel.sweepStartBox.Value = SweepStartFreq;
-            sweepPanel.sweepStopBox.Value = SweepStopFreq;
-            sweepPanel.sweepStepBox.Value = SweepStepFreq;
-            sweepPanel.sweepRateBox.Value = SweepRateFreq;
-            sweepPanel.sweepRetraceBox.Value = SweepRetraceTime;
-            sweepPanel.triggerModeBox.SelectedIndex = SweepTriggerMode;
+                powerPanel.RfLevelBox.Value = powerLevel;
+                powerPanel.RfEnable.Value = RF_Enable;
+                powerPanel.powerBtn.Value = powerOn;
+                // The name is mirrored into the sweep and list panel labels because those labels are
+                // not fed by the name box's own events here.
+                sweepPanel.nameLabel.Text = synthName;
+                sweepPanel.sweepStartBox.Value = SweepStartFreq;
+                sweepPanel.sweepStopBox.Value = SweepStopFreq;
+                sweepPanel.sweepStepBox.Value = SweepStepFreq;
+                sweepPanel.sweepRateBox.Value = SweepRateFreq;
+                sweepPanel.sweepRetraceBox.Value = SweepRetraceTime;
+                sweepPanel.triggerModeBox.SelectedIndex = SweepTriggerMode;
 
-            listPanel.nameLabel.Text = synthName;
-            for (int i = 0; i < 6 ; i++) {
-                mainProgram.regReader.register[i] = register[i];
+                listPanel.nameLabel.Text = synthName;
+                for (int i = 0; i < 6 ; i++) {
+                    mainProgram.regReader.register[i] = register[i];
+                }
+
+                refPanel.refSourceBox.SelectedIndex = ReferenceSource;
+                refPanel.refFreqBox.Value = ReferenceFreq;
+                mainProgram.mainForm.listPanel.unpackListData(listData, true);
+            } finally {
+                mainProgram.suppressEvents = suppressEvents;
             }
-
-            refPanel.refSourceBox.SelectedIndex = ReferenceSource;
-            refPanel.refFreqBox.Value = ReferenceFreq;
-            mainProgram.mainForm.listPanel.unpackListData(listData, true);
-            
-            mainProgram.suppressEvents = suppressEvents;
         }
     }
