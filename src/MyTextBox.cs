@@ -6,9 +6,9 @@ using System.Windows.Forms;
 class MyTextBox : TextBox
 {
     static RegReader regReader = mainProgram.regReader;
-    new public object Requested;
-    new public bool WriteRegisters;
-    new public bool changed;
+    public object Requested;
+    public bool WriteRegisters;
+    public bool changed;
 
     public MyTextBox()
     {

@@ -8,19 +8,19 @@ using System.Windows.Forms;
 /// </summary>
 class MyToggleButton : CheckBox
 {
-    new static public string[] HaltRun = { "Halted", "Running" };
-    new static public string[] StartStop = { "Start", "Stop" };
+    static public string[] HaltRun = { "Halted", "Running" };
+    static public string[] StartStop = { "Start", "Stop" };
     /// <summary>
     /// The leading space in " On" and " Enabled" is part of the shown text.
     /// </summary>
-    new static public string[] OffOn = { "Off", " On" };
-    new static public string[] DisabledEnabled = { "Disabled", " Enabled"};
-    new static public Color[] GreenRed = { Color.PaleGreen, Color.LightPink };
-    new static public Color[] RedGreen = { Color.LightPink, Color.PaleGreen };
-    new static public Color[] GrayGreen = { Color.LightGray, Color.PaleGreen };
+    static public string[] OffOn = { "Off", " On" };
+    static public string[] DisabledEnabled = { "Disabled", " Enabled"};
+    static public Color[] GreenRed = { Color.PaleGreen, Color.LightPink };
+    static public Color[] RedGreen = { Color.LightPink, Color.PaleGreen };
+    static public Color[] GrayGreen = { Color.LightGray, Color.PaleGreen };
 
-    new public object Requested;
-    new public bool WriteRegisters;
+    public object Requested;
+    public bool WriteRegisters;
     public string[] texts = null;
     public Color[] colors = null;
 
