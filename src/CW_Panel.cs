@@ -102,10 +102,9 @@ using Bytes = System.Byte[];
 			freqBox = new NumberBox();
 			this.Controls.Add(freqBox);
 			freqBox.Name = "Freq";
-			// Decimal scale 4 means these are 1.0000, 10.0000 and 50000.0000 MHz respectively.
-			freqBox.Increment = new decimal(10000, 0, 0, false, (byte)4);
-			freqBox.Minimum = new decimal(100000, 0, 0, false, (byte)4);
-			freqBox.Maximum = new decimal(500000000, 0, 0, false, (byte)4);
+			freqBox.Increment = RegReader.FreqStepDefault;
+			freqBox.Minimum = RegReader.FreqMin;
+			freqBox.Maximum = RegReader.FreqMax;
 			freqBox.Value = RegReader.freqDefault;
 			freqBox.ValueChanged += new EventHandler(NumberBox_ValueChanged);
 
@@ -122,9 +121,9 @@ using Bytes = System.Byte[];
 			this.Controls.Add(freqStepBox);
 			freqStepBox.Name = "FSTEP";
 			// The range 0 to 100.0000 MHz allows a step of zero.
-			freqStepBox.Minimum = new decimal(0, 0, 0, false, (byte)5);
-			freqStepBox.Maximum = new decimal(1000000, 0, 0, false, (byte)4);
-			freqStepBox.Value = new decimal(10000, 0, 0, false, (byte)4);
+			freqStepBox.Minimum = RegReader.FreqStepMin;
+			freqStepBox.Maximum = RegReader.FreqStepMax;
+			freqStepBox.Value = RegReader.FreqStepDefault;
 			freqStepBox.AutoSize = false;
             freqStepBox.ValueChanged += new EventHandler(NumberBox_ValueChanged);
 
@@ -140,11 +139,10 @@ using Bytes = System.Byte[];
 			offsetBox = new NumberBox();
 			this.Controls.Add(offsetBox);
 			offsetBox.Name = "OFFSET";
-			offsetBox.Increment = new decimal(10000, 0, 0, false, (byte)4);
-			// Scale 5 gives a minimum of -4000.00000 MHz against a maximum of 4000.0000 MHz.
-			offsetBox.Minimum = new decimal(400000000, 0, 0, true, (byte)5);
-			offsetBox.Maximum = new decimal(40000000, 0, 0, false, (byte)4);
-			offsetBox.Value = new decimal(0, 0, 0, false, (byte)4);
+			offsetBox.Increment = 1.0000m;
+			offsetBox.Minimum = RegReader.OffsetMin;
+			offsetBox.Maximum = RegReader.OffsetMax;
+			offsetBox.Value = RegReader.OffsetDefault;
 			offsetBox.ValueChanged += new EventHandler(NumberBox_ValueChanged);
 
 			offsetActual = new MyLabel("MHz", this);

@@ -37,11 +37,10 @@ class PowerPanel : TableLayoutPanel
 		Controls.Add(RfLevelBox);
 		RfLevelBox.Name = "PWR";
 		RfLevelBox.DecimalPlaces = 2;
-		// Scale 2: step 1.00, range -50.00 to 20.00, start 1.00 (dBm).
-		RfLevelBox.Increment = new decimal(100, 0, 0, false, 2);
-		RfLevelBox.Minimum = new decimal(5000, 0, 0, true, 2);
-		RfLevelBox.Maximum = new decimal(2000, 0, 0, false, 2);
-		RfLevelBox.Value = new decimal(100, 0, 0, false, 2);
+		RfLevelBox.Increment = RegReader.RfLevelStep;
+		RfLevelBox.Minimum = RegReader.RfLevelMin;
+		RfLevelBox.Maximum = RegReader.RfLevelMax;
+		RfLevelBox.Value = RegReader.RfLevelDefault;
 		RfLevelBox.ValueChanged += new EventHandler(NumberBox_ValueChanged);
 
 		RfLevelActual = new MyLabel("dBm    ", this);

@@ -49,11 +49,10 @@ class RefPanel : TableLayoutPanel
 		refFreqBox = new NumberBox();
 		Controls.Add(refFreqBox);
 		refFreqBox.Name = "REF";
-		// Scale 4: step 1, range 5 to 120, start 10 (MHz).
-		refFreqBox.Increment = new decimal(10000, 0, 0, false, 4);
-		refFreqBox.Minimum = new decimal(50000, 0, 0, false, 4);
-		refFreqBox.Maximum = new decimal(1200000, 0, 0, false, 4);
-		refFreqBox.Value = new decimal(100000, 0, 0, false, 4);
+		refFreqBox.Increment = 1.0000m;
+		refFreqBox.Minimum = RegReader.refFreqMin;
+		refFreqBox.Maximum = RegReader.refFreqMax;
+		refFreqBox.Value = RegReader.refFreqDefault;
 		refFreqBox.ValueChanged += new EventHandler(NumberBox_ValueChanged);
 
 		refFreqActual = new MyLabel("MHz", this);

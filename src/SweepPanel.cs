@@ -90,7 +90,7 @@ class SweepPanel : TableLayoutPanel
         sweepStartBox.Name = "START";
         sweepStartBox.Increment = 1;
         sweepStartBox.Minimum = RegReader.sweepStartMin;
-        sweepStartBox.Maximum = 50000;
+        sweepStartBox.Maximum = RegReader.sweepStopMax;
         sweepStartBox.Value = RegReader.sweepStartDefault;
         sweepStartBox.ValueChanged += this.NumberBox_ValueChanged;
         sweepStartActual = new MyLabel(sweepStartBox.Value.ToString() + " MHz", this);
@@ -104,7 +104,7 @@ class SweepPanel : TableLayoutPanel
         sweepStopBox.Increment = 1;
         // Stop shares the start minimum so both ends of the sweep accept the same range.
         sweepStopBox.Minimum = RegReader.sweepStartMin;
-        sweepStopBox.Maximum = 50000;
+        sweepStopBox.Maximum = RegReader.sweepStopMax;
         sweepStopBox.Value = RegReader.sweepStopDefault;
         sweepStopBox.ValueChanged += this.NumberBox_ValueChanged;
         sweepStopActual = new MyLabel("MHz", this);
@@ -117,9 +117,9 @@ class SweepPanel : TableLayoutPanel
         sweepStepBox.Name = "STEP";
         sweepStepBox.Increment = 1;
         // With the default DecimalPlaces the box shows fewer digits than this minimum carries.
-        sweepStepBox.Minimum = 0.00001m;
-        sweepStepBox.Maximum = 4294;
-        sweepStepBox.Value = 10;
+        sweepStepBox.Minimum = RegReader.sweepStepMin;
+        sweepStepBox.Maximum = RegReader.sweepStepMax;
+        sweepStepBox.Value = RegReader.sweepStepDefault;
         sweepStepBox.ValueChanged += this.NumberBox_ValueChanged;
         sweepStepActual = new MyLabel("MHz", this);
 
@@ -130,9 +130,9 @@ class SweepPanel : TableLayoutPanel
         this.Controls.Add(sweepRateBox);
         sweepRateBox.Name = "RATE";
         sweepRateBox.Increment = 1;
-        sweepRateBox.Minimum = 0.1m;
-        sweepRateBox.Maximum = 1000000m;
-        sweepRateBox.Value = 100.0m;
+        sweepRateBox.Minimum = RegReader.sweepRateMin;
+        sweepRateBox.Maximum = RegReader.sweepRateMax;
+        sweepRateBox.Value = RegReader.sweepRateDefault;
         sweepRateBox.DecimalPlaces = 1;
         sweepRateBox.ValueChanged += this.NumberBox_ValueChanged;
         sweepRateActual = new MyLabel("milliSec", this);
@@ -144,9 +144,9 @@ class SweepPanel : TableLayoutPanel
         this.Controls.Add(sweepRetraceBox);
         sweepRetraceBox.Name = "RTIME";
         sweepRetraceBox.Increment = 1;
-        sweepRetraceBox.Minimum = 0;
-        sweepRetraceBox.Maximum = 10000;
-        sweepRetraceBox.Value = 0;
+        sweepRetraceBox.Minimum = RegReader.sweepRetraceMin;
+        sweepRetraceBox.Maximum = RegReader.sweepRetraceMax;
+        sweepRetraceBox.Value = RegReader.sweepRetraceDefault;
         sweepRetraceBox.DecimalPlaces = 0;
         // Requested is set here so initializeRegisters has a value to apply for retrace time.
         sweepRetraceBox.Requested = 0;
