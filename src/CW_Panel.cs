@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using Bytes = System.Byte[];
 
 	/// <summary>
 	/// Panel for the CW frequency, step, offset and spur mode controls; each change is sent to the

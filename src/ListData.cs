@@ -1,19 +1,17 @@
 using System;
 using System.Diagnostics;
-using Bytes = System.Byte[];
 
 	public class ListData
 	{
 		public const int RowCount = 32;
 		public DataRow[] Rows = null;
 
-		private static int instantionCount = 0;
+		private static int instantiationCount = 0;
 
 		public ListData() {
-			instantionCount++;
-			
-			System.Diagnostics.Debug.Assert(true);
-			// The array holds RowCount null slots; rows are not created here.
+			instantiationCount++;
+
+			// DataRow is a struct, so the array holds RowCount zeroed rows.
 			Rows = new DataRow[RowCount];
 		}
 	}

@@ -36,7 +36,6 @@ internal class MyLabel : Label
         
     public ListPanel()
     {
-        Debug.Assert(true);
         ColumnCount = 1;
         Dock = DockStyle.Fill;
         AutoSize = true;
@@ -131,7 +130,7 @@ internal class MyLabel : Label
     {
         if (!valueChanged)
             return;
-        int saveMe = SaveListValues(ListFileName);
+        SaveListValues(ListFileName);
         valueChanged = false;
     }
 
@@ -190,7 +189,6 @@ internal class MyLabel : Label
             return;
 
         selectedRow = args.RowIndex;
-        int columnIndex = args.ColumnIndex;
         DataGridViewRow row = grid.Rows[selectedRow];
         DataGridViewCell cell = row.Cells["Freq"];
         selectedFrequency = (decimal)cell.Value;

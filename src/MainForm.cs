@@ -58,7 +58,7 @@ class MainForm : Form
         // Events are suppressed while the panels are built, so that setting initial control values
         // does not fire change handlers. The previous value is restored at the end, which lets
         // this nest inside another suppressed section.
-        bool won = mainProgram.suppressEvents;
+        bool suppressEventsSave = mainProgram.suppressEvents;
         mainProgram.suppressEvents = true;
 
         // create main panels and let them create their sub-panels
@@ -133,7 +133,7 @@ class MainForm : Form
 
         // Events are restored before the timer is created. The timer starts only when the port is
         // already open; otherwise the Telnet menu item enables it.
-        mainProgram.suppressEvents = won;
+        mainProgram.suppressEvents = suppressEventsSave;
 
         timer = new System.Windows.Forms.Timer();
         timer.Tick += new EventHandler(Timer_TickHandler);
@@ -581,7 +581,7 @@ class MainForm : Form
     {
         // Events are suppressed while values are loaded. The step name is tracked so that a throw
         // can report which panel held the bad value. Panels after the failing one are skipped.
-        bool won = mainProgram.suppressEvents;
+        bool suppressEventsSave = mainProgram.suppressEvents;
         mainProgram.suppressEvents = true;
         string which = null;
 
@@ -602,7 +602,7 @@ class MainForm : Form
         {
             MessageBox.Show("Invalid Value on " + which + " Panel", "Warning");
         }
-        mainProgram.suppressEvents = won;
+        mainProgram.suppressEvents = suppressEventsSave;
     }
 
     public void displayActuals()
@@ -709,7 +709,7 @@ class MainForm : Form
         mainProgram.sp.WritePort(String.Format("{0} {1} {2}", ctlName, value, units));
         // The echo is read back to keep the port's replies in step with the commands, but it is
         // not checked.
-        string echo = mainProgram.sp.commInput();
+        mainProgram.sp.commInput();
     }
 
     public void listControls()
@@ -759,7 +759,6 @@ class MainForm : Form
             }
             else if (ctlType == typeof(MyMenuStrip))
             {
-                MyMenuStrip menu = (MyMenuStrip)ctl;
                 continue;
             }
             else if (ctlType == typeof(LockLine)) continue;

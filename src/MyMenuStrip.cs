@@ -54,7 +54,7 @@ class MyMenuStrip : MenuStrip {
 
 		subMenu = new ToolStripMenuItem("&Read Registers");
 		// Shortcuts are set before their items are added: Mono registers a shortcut only then.
-		subMenu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.R)));
+		subMenu.ShortcutKeys = Keys.Control | Keys.R;
 		menu.DropDownItems.Add(subMenu);
 		subMenu.Name = "ReadRegs";
 		subMenu.Click += new EventHandler(synthMenuOnClick);
@@ -144,21 +144,21 @@ class MyMenuStrip : MenuStrip {
 		// Mode, Power and Reference are hidden but keep their shortcut keys, which is how those
 		// panels are reached.
 		menu = new ToolStripMenuItem("Mode");
-		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.M)));
+		menu.ShortcutKeys = Keys.Control | Keys.M;
 		Items.Add(menu);
 		menu.Name = "Mode";
 		menu.Visible = false;
 		menu.Click += new EventHandler(PanelMenuOnClick);
 
 		menu = new ToolStripMenuItem("&Power");
-		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.P)));
+		menu.ShortcutKeys = Keys.Control | Keys.P;
 		Items.Add(menu);
 		menu.Name = "Power";
 		menu.Visible = false;
 		menu.Click += new EventHandler(PanelMenuOnClick);
 
 		menu = new ToolStripMenuItem("Refere&nce");
-		menu.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.N)));
+		menu.ShortcutKeys = Keys.Control | Keys.N;
 		Items.Add(menu);
 		menu.Name = "Reference";
 		menu.Visible = false;

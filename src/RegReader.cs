@@ -395,7 +395,7 @@ public class RegReader
 
             case "S1":      // s1 locked
                 // A single assignment updates both the lock bar and the shared locked flag.
-                if (word.Length > 1) mainProgram.mainForm.lockLine.Lock = mainProgram.regReader.locked = ((word[1].ToUpper() == "LOCKED") ? true : false);
+                if (word.Length > 1) mainProgram.mainForm.lockLine.Lock = mainProgram.regReader.locked = word[1].ToUpper() == "LOCKED";
                 return;
 
             case "NAME":

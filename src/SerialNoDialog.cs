@@ -47,7 +47,6 @@ class SerialNoDialog : Form
         btn.DialogResult = DialogResult.OK;
         btn.AutoSize = true;
         this.AcceptButton = btn;
-        int y = btn.Width;
 
         btn = new Button();
         panel.Controls.Add(btn);

@@ -50,7 +50,7 @@ class SynthPort
                     WriteLine("");
                     // For telnet this waits until a reply ends with the prompt character, or the
                     // device stays quiet.
-                    string junk = commInput();
+                    commInput();
                 }
                 else
                     deviceType = DeviceType.disk;
@@ -239,7 +239,7 @@ class SynthPort
     {
         if (deviceType == DeviceType.usb)
         {
-            bool retVal = usbPort.Close() == FTD2XX_NET.FTDI.FT_STATUS.FT_OK;
+            usbPort.Close();
             usbPort = null;
         }
         else if (deviceType == DeviceType.telnet)

@@ -144,7 +144,7 @@ class UsbPort : FTDI  {
         // Sends the unit back to the speed first detected in the constructor, but only the command
         // is sent; the local port speed is left as it is.
         WriteLine("Baud " + origBaudRate.ToString()); // maybe they changed
-        String s = commInput();
+        commInput();
     }
 
     public Boolean changeBaudRate(uint newRate) { 
@@ -171,9 +171,9 @@ class UsbPort : FTDI  {
       // The command goes out at the old rate, and the port is switched only after the unit has
       // taken it.
       WriteLine("Baud " + newRate.ToString());  // change baud rate from main USB port.
-      string nuthin = commInput();   // A bit of a hack.   The WriteLine was not echoed with the correct rate 
-                                     // so commInput() times out.  Retrieve the unerminated line in order to 
-                                     // make it "go away".
+      commInput();   // A bit of a hack.   The WriteLine was not echoed with the correct rate 
+                     // so commInput() times out.  Retrieve the unerminated line in order to 
+                     // make it "go away".
 
       ftStatus = SetBaudRate(newRate);
       if (ftStatus != FT_STATUS.FT_OK)
@@ -305,7 +305,7 @@ class UsbPort : FTDI  {
     public void WriteLine(string text) {
         uint tempUint = 0;
         // send line terminator with text
-        FT_STATUS ret = this.Write(text + NewLine, text.Length + 1, ref tempUint);
+        this.Write(text + NewLine, text.Length + 1, ref tempUint);
     } // end writeLine()
 
     #endregion user_methods
