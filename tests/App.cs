@@ -9,8 +9,9 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Runs the program's own Main on a UI thread of its own, in a fresh working folder, with the
-/// simulated USB units named; the test drives it through the window's menus and controls.
+/// Runs the program's own Main in a fresh working folder, with the simulated USB units named; the
+/// test drives it through the window's menus and controls. Every run shares one UI thread: under Mono,
+/// a new UI thread for each run made runs fail at random inside WinForms.
 /// </summary>
 sealed class App : IDisposable
 {
@@ -18,7 +19,18 @@ sealed class App : IDisposable
         .Select(f => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f)).ToArray();
 
     public readonly string Folder = Path.Combine(Path.GetTempPath(), "v5030-" + Guid.NewGuid().ToString("N"));
-    readonly Thread thread;
+    static readonly System.Collections.Concurrent.BlockingCollection<Action> runs = new System.Collections.Concurrent.BlockingCollection<Action>();
+    static readonly Thread thread = StartUiThread();
+    readonly ManualResetEvent ended = new ManualResetEvent(false);
+
+    static Thread StartUiThread()
+    {
+        Thread ui = new Thread(() => { foreach (Action run in runs.GetConsumingEnumerable()) run(); });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.IsBackground = true;
+        ui.Start();
+        return ui;
+    }
 
     public App(string units, string[] args = null, string[] files = null, Action whileStarting = null)
     {
@@ -31,10 +43,7 @@ sealed class App : IDisposable
         mainProgram.logFile = null;
         mainProgram.suppressEvents = mainProgram.suppressDall = mainProgram.suppressTimer = false;
         mainProgram.useConsole = true;
-        thread = new Thread(() => mainProgram.Main(args ?? new string[0]));
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.IsBackground = true;
-        thread.Start();
+        runs.Add(() => { try { mainProgram.Main(args ?? new string[0]); } finally { ended.Set(); } });
         if (whileStarting != null)
             whileStarting();
         Wait(() => mainProgram.mainForm != null && mainProgram.mainForm.IsHandleCreated && mainProgram.mainForm.Visible);
@@ -55,14 +64,22 @@ sealed class App : IDisposable
 
     static Form Open(string typeOrCaption)
     {
-        return Application.OpenForms.Cast<Form>().FirstOrDefault(f => (f.GetType().Name == typeOrCaption || f.Text == typeOrCaption) && f.Visible);
+        // The UI thread may change the list while it is read here; the next try reads it again.
+        try { return Application.OpenForms.Cast<Form>().FirstOrDefault(f => (f.GetType().Name == typeOrCaption || f.Text == typeOrCaption) && f.Visible); }
+        catch (InvalidOperationException) { return null; }
     }
 
-    /// <summary>Waits for a modal window of the type or caption named and acts on it on its own thread.</summary>
+    static readonly FieldInfo shown = typeof(Form).GetField("shown_raised", BindingFlags.Instance | BindingFlags.NonPublic);
+
+    /// <summary>
+    /// Waits for a modal window of the type or caption named and acts on it on its own thread. Mono
+    /// runs queued calls while it maps the window, and a close made then goes unseen until another
+    /// message comes: the act waits until the window is shown.
+    /// </summary>
     public static Form Modal(string typeOrCaption, Action<Form> act)
     {
         Form form = null;
-        Wait(() => (form = Open(typeOrCaption)) != null && form.IsHandleCreated);
+        Wait(() => (form = Open(typeOrCaption)) != null && form.IsHandleCreated && (bool)shown.GetValue(form));
         form.Invoke(new Action(() => act(form)));
         return form;
     }
@@ -172,13 +189,13 @@ sealed class App : IDisposable
     public void Exit()
     {
         Click("Exit");
-        Assert.True(thread.Join(20000), "Main did not return");
+        Assert.True(ended.WaitOne(20000), "Main did not return");
     }
 
     public void Dispose()
     {
         // The test's own failure, if any, is the one to report; a window that hangs is left behind.
-        Thread exit = new Thread(() => { try { if (thread.IsAlive) Exit(); } catch (Exception) { } }) { IsBackground = true };
+        Thread exit = new Thread(() => { try { if (!ended.WaitOne(0)) Exit(); } catch (Exception) { } }) { IsBackground = true };
         exit.Start();
         exit.Join(30000);
         Directory.SetCurrentDirectory(Path.GetTempPath());
