@@ -132,7 +132,7 @@ class MainForm : Form
         CW_panel.Visible = true;
 
         // Events are restored before the timer is created. The timer starts only when the port is
-        // already open; otherwise the Telnet menu item enables it.
+        // already open; otherwise the Telnet or Select menu item enables it.
         mainProgram.suppressEvents = suppressEventsSave;
 
         timer = new System.Windows.Forms.Timer();
@@ -547,8 +547,8 @@ class MainForm : Form
         sr.ReadLine();   // skip echo of command "Lock"
         timerInput = sr.ReadLine();
         // A null second line is taken as a lost connection, and the timer is stopped. It is
-        // enabled again only by the Telnet menu item, or by the constructor when the port is open.
-        // lockQueryNeeded stays true in this case.
+        // enabled again only by the Telnet or Select menu item, or by the constructor when the
+        // port is open. lockQueryNeeded stays true in this case.
         if (timerInput == null)    // communications broke down
         {
             timer.Enabled = false;

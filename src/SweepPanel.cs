@@ -116,7 +116,7 @@ class SweepPanel : TableLayoutPanel
         this.Controls.Add(sweepStepBox);
         sweepStepBox.Name = "STEP";
         sweepStepBox.Increment = 1;
-        // With the default DecimalPlaces the box shows fewer digits than this minimum carries.
+        // NumberBox shows six decimal places, enough for every digit this minimum carries.
         sweepStepBox.Minimum = RegReader.sweepStepMin;
         sweepStepBox.Maximum = RegReader.sweepStepMax;
         sweepStepBox.Value = RegReader.sweepStepDefault;

@@ -177,11 +177,17 @@ class SynthPort
     {
         // A null separator array splits on any whitespace, and empty entries are dropped.
         string[] words = str.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        // A blank command chooses no file, so the next read gives a bare prompt.
+        if (words.Length == 0)
+            return "";
 
         switch (words[0])
         {
             case "Source":
                 // Source 0 SREF 0 
+                // A shorter Source command replays Source.txt, as any other command would.
+                if (words.Length < 3)
+                    goto default;
                 string fname = String.Format("{0}{1}.txt", words[2], words[1]);
                 return fname;
             default:

@@ -167,5 +167,15 @@ public class PanelTests
             Assert.Contains("PWR\r\nPWR 1.00 in dBm", log);
             Assert.Equal("", app.Ui(() => conv.inputBox.Text));
         }
+        // Offline, a blank line and a Source command with no reference name replay no file or Source.txt.
+        using (App app = new App(null))
+        {
+            ConversationPanel conv = app.Form.conversationPanel;
+            app.Click("Conv");
+            app.Ui(() => { conv.inputBox.Text = " "; App.Raise(conv.inputBox, "OnValidated"); });
+            app.Ui(() => { conv.inputBox.Text = "Source"; App.Raise(conv.inputBox, "OnValidated"); });
+            Assert.StartsWith("-->\r\n-->", app.Ui(() => conv.Controls[1].Text));
+            Assert.Equal("File Source.txt not found.", app.Ui(() => mainProgram.Status));
+        }
     }
 }
