@@ -350,8 +350,8 @@ class MainForm : Form
     {
         MyComboBox theBox = (MyComboBox)sender;
         int id = theBox.SelectedIndex;
-        // The sweep Start and Trigger buttons are enabled only when the mode combo is at index 1.
-        sweepPanel.startSweepBtn.Enabled = sweepPanel.triggerBtn.Enabled = (id == 1);
+        // The sweep Start and Trigger buttons are enabled only in SWEEP mode.
+        sweepPanel.startSweepBtn.Enabled = sweepPanel.triggerBtn.Enabled = (id == (int)RegReader.synthMode.Sweep);
     }
 
     void sweepPanel_ComboBoxChange(object sender, EventArgs e)

@@ -164,9 +164,9 @@ public class RegReader
     public string spurModeText = null;
     public int rfPowerLevel = System.Convert.ToInt32(RegReader.rfPowerLevelMax);
     public string rfPowerLevelText = null;
-    public decimal[] listFreq = new decimal[32];
-    public decimal[] listFreqActual = new decimal[32];
-    public decimal[] listRfLevel = new decimal[32];
+    public decimal[] listFreq = new decimal[ListPanel.rowCount];
+    public decimal[] listFreqActual = new decimal[ListPanel.rowCount];
+    public decimal[] listRfLevel = new decimal[ListPanel.rowCount];
 
 
     public int powerOn = 1;
@@ -708,7 +708,7 @@ public class RegReader
         }
         // A count other than 32 is reported, but the event is raised anyway with whatever was
         // filled in.
-        if (listCount != 32)
+        if (listCount != ListPanel.rowCount)
             mainProgram.reportError("List Value count not 32");
 
         if (ListChange != null) ListChange(this, EventArgs.Empty);

@@ -341,9 +341,9 @@ class SweepPanel : TableLayoutPanel
                 send = String.Format("INTFRAC {0}", val);
                 break;
             case "TMODE":
-                // Index 1 is the external trigger mode: the Trigger button takes over the shared
-                // cell and the sweep is halted.
-                if (val == 1)  // EXT
+                // In manual trigger mode the Trigger button takes over the shared cell and the
+                // sweep is halted.
+                if (val == RegReader.triggerModeManual)
                 {
                     triggerBtn.Visible = true;  // add Trigger button
                     // Setting Value to 0 unchecks the toggle, which sends HALT unless events are
@@ -352,7 +352,7 @@ class SweepPanel : TableLayoutPanel
                 }
                 else
                     startSweepBtn.Visible = true;   // restore sweep control if necessary
-                // Sends the item text, not the index, for example "TMODE Auto".
+                // Sends the item text, not the index, for example "TMODE AUTO".
                 send = string.Format("TMODE {0}", c.SelectedItem);
                 break;
             default:
@@ -382,7 +382,7 @@ class SweepPanel : TableLayoutPanel
         triggerModeBox.SelectedIndex = triggerModeBox.Requested;
         // Both visibilities are set explicitly, so the result does not rely on
         // Control_VisibleChanged.
-        if (triggerModeBox.SelectedIndex == 1)
+        if (triggerModeBox.SelectedIndex == RegReader.triggerModeManual)
         {
             triggerBtn.Visible = true;
             startSweepBtn.Visible = false;
