@@ -284,11 +284,6 @@ internal class MyLabel : Label
         for (int i = 0; i < rowCount; i++)
         {
             gridRow = listGrid.Rows[i];
-#if DEBUG
-            decimal freq = (decimal)gridRow.Cells["Freq"].Value;
-            decimal actual = (decimal)gridRow.Cells["Actual"].Value;
-            decimal rflevel = (decimal)gridRow.Cells["RF Level"].Value;
-#endif
             if ((int)gridRow.Tag != 0)
             {
                 int num = i + 1;

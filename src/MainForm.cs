@@ -356,9 +356,6 @@ class MainForm : Form
 
     void sweepPanel_ComboBoxChange(object sender, EventArgs e)
     {
-        ComboBox combo = (ComboBox)sender;
-        int id = combo.SelectedIndex;   // which one was selected (0, 1, 2...)
-        string name = combo.Name;
     }
 
     private void menu_MenuFontChange(object sender, EventArgs e)

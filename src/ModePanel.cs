@@ -46,7 +46,6 @@ class ModePanel : TableLayoutPanel
 	private void ComboBox_SelectionChangeCommitted(object sender, EventArgs e)
 	{
 		ComboBox comboBox = (ComboBox)sender;
-		int i = comboBox.SelectedIndex;
 		string sendString = "";
 		switch (comboBox.Name)
 		{

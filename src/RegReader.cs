@@ -300,13 +300,9 @@ public class RegReader
     /// </summary>
     int getBits(int input, int start, int end)
     {
-        int tmp;
-
         int width = start - end + 1;    // calculate the number of bits
 
-        tmp = (input >> end) & bitMask[width];
-
-        return tmp;
+        return (input >> end) & bitMask[width];
     }
 
     #endregion
@@ -616,18 +612,16 @@ public class RegReader
 
         string returned = mainProgram.sp.commInput();
 
-        {
-            StringReader sr = new StringReader(returned);
+        StringReader sr = new StringReader(returned);
 
-            // Ignore the first line, which is what we sent and the '\0'
-            string line = sr.ReadLine();
+        // Ignore the first line, which is what we sent and the '\0'
+        string line = sr.ReadLine();
 
-            // The next line is what we want to parse
-            line = sr.ReadLine();
-            if (line == null) return;
+        // The next line is what we want to parse
+        line = sr.ReadLine();
+        if (line == null) return;
 
-            parseDallLine(line);
-        } 
+        parseDallLine(line);
     }
 
     #endregion
@@ -641,21 +635,16 @@ public class RegReader
         // place.
         if (returned.Length < 50) return;
 
+        StringReader sr = new StringReader(returned);
 
-        {
-            StringReader sr = new StringReader(returned);
+        // Ignore the first line, which is what we sent.
+        string line = sr.ReadLine();
 
-            // Ignore the first line, which is what we sent.
-            string line = sr.ReadLine();
+        // The next line is what we want to parse
+        line = sr.ReadLine();
+        status = line;
 
-            // The next line is what we want to parse
-            line = sr.ReadLine();
-            status = line;
-
-            line = sr.ReadLine();
-
-            mainProgram.Status = status;
-        }
+        mainProgram.Status = status;
     }
     #region ListQuery
 

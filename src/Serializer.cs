@@ -21,8 +21,7 @@ using System.IO;
 			settings.DtdProcessing = DtdProcessing.Prohibit;
 			settings.XmlResolver = null;
 			using (XmlReader reader = XmlReader.Create(sr, settings)) {
-				AllState allState = (AllState)xmlser.Deserialize(reader);
-				return allState;
+				return (AllState)xmlser.Deserialize(reader);
 			}
 		}
 

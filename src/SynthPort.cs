@@ -104,8 +104,7 @@ class SynthPort
             else
             {
                 //  Telnet doesn't seem to provide any information on the device
-                string[] retVal = { "unavailable" };
-                return retVal;
+                return new string[] { "unavailable" };
             }
         }
     }
@@ -188,8 +187,7 @@ class SynthPort
                 // A shorter Source command replays Source.txt, as any other command would.
                 if (words.Length < 3)
                     goto default;
-                string fname = String.Format("{0}{1}.txt", words[2], words[1]);
-                return fname;
+                return String.Format("{0}{1}.txt", words[2], words[1]);
             default:
                 // Any other command replays the file named after its first word, for example
                 // "START 1000" reads "START.txt".
