@@ -178,7 +178,7 @@ internal class MyLabel : Label
         args.Cancel = true; // Leave cell in edit mode
         return;
 
-    } // public void DataError();
+    } // grid_DataError()
 
     private void grid_CellClick(object obj, DataGridViewCellEventArgs args)
     {
@@ -234,7 +234,7 @@ internal class MyLabel : Label
     {
         DataRow dataRow;
         DataGridViewRow gridRow = null;
-        for (int row = listGrid.RowCount, i = 0; i < row; i++)
+        for (int rows = listGrid.RowCount, i = 0; i < rows; i++)
         {
             dataRow = listData.Rows[i];
             gridRow = listGrid.Rows[i];

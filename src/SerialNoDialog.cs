@@ -5,7 +5,7 @@ class SerialNoDialog : Form
 {
     protected FlowLayoutPanel groupPanel;
 
-    public SerialNoDialog(string[] serial_port)
+    public SerialNoDialog(string[] serialNumbers)
 	{
 		Text = "Select a Synthesizer";
         FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -23,15 +23,15 @@ class SerialNoDialog : Form
 
         RadioButton rb = null;
         // The radio buttons are added in array order, so PortIndex maps back to the same index in
-        // serial_port.
-        for (int i = 0; i < serial_port.Length; i++)
+        // serialNumbers.
+        for (int i = 0; i < serialNumbers.Length; i++)
         {
             rb = new RadioButton();
             groupPanel.Controls.Add(rb);
-            rb.Text = serial_port[i];
+            rb.Text = serialNumbers[i];
             rb.AutoSize = true;
         }
-        // At least one port name is required. With an empty array, Controls[0] throws.
+        // At least one serial number is required. With an empty array, Controls[0] throws.
         RadioButton checkedRb = (RadioButton)groupPanel.Controls[0];
         checkedRb.Checked = true;
 

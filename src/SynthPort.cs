@@ -21,13 +21,13 @@ class SynthPort
     public string status = null;
     private string diskFileName = null;
 
-    public SynthPort(string fileName, DeviceType devicetypeParam)
+    public SynthPort(string portName, DeviceType devicetypeParam)
     {
         deviceType = devicetypeParam;
         switch (deviceType)
         {
             case DeviceType.usb:
-                usbPort = new UsbPort(fileName);
+                usbPort = new UsbPort(portName);
                 if (usbPort != null && usbPort.IsOpen)
                 {
                     serialNumber = usbPort.serialNumber;
@@ -41,10 +41,10 @@ class SynthPort
                 }
                 break;
             case DeviceType.telnet:
-                telnetPort = new MinimalisticTelnet.TelnetConnection(fileName, 23);
+                telnetPort = new MinimalisticTelnet.TelnetConnection(portName, 23);
                 if (telnetPort != null && telnetPort.IsConnected)
                 {
-                    mainProgram.Status1 = String.Format("Telnet {0}", fileName);
+                    mainProgram.Status1 = String.Format("Telnet {0}", portName);
                     // An empty line prompts the device, and the reply is read and discarded before
                     // any real command.
                     WriteLine("");

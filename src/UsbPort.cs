@@ -271,7 +271,7 @@ class UsbPort : FTDI  {
         if (label.Length == 0) noDataCount++;
 
 
-    }  // end readUSB()
+    }  // end readUsbPort()
 
     //--------------------------
     public string commInput()
