@@ -205,8 +205,6 @@ class SweepPanel : TableLayoutPanel
         sweepingActual = new MyLabel("", this);
 
         ResumeLayout();
-
-        Debug.Assert(startSweepBtn != null);
     }
 
     /// <summary>
